@@ -142,7 +142,7 @@ namespace Gantry.Model
 
                 // 選択dialogでOk
                 // 接続あり
-                if (vm.ConnectType == InputConnectType.Connect)
+                if (vm.ConnectType == GantryStartDialogVm.ConnectTypes.Online)
                 {
                     // 軸1接続
                     this.Axis1.Connect(vm.Axis1);
@@ -277,7 +277,7 @@ namespace Gantry.Model
                 //RAM or EEPROM
                 if (type == GantryParameters.WriteTypes.RAM)
                 {
-                    return this.Axis1.WriteGantryAdjustmentDisable();
+                    return this.Axis1.WriteGantryParametersToRAM(this.ParamsAxis1);
                 }
                 else
                 {

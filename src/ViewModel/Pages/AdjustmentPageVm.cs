@@ -1,4 +1,4 @@
-using SolriroUI;
+using ConetUI;
 using Gantry.Common;
 using Gantry.Model;
 using Gantry.Model.DataBase;
@@ -56,7 +56,7 @@ namespace Gantry.ViewModel.Pages
         /// <summary>補正表入力方法</summary>
         public GantryTableDialogVm.InputTypes GantryTableDialogInputType { get; set; } = GantryTableDialogVm.InputTypes.Count;
         /// <summary>補正表作成ダイアログの補正間隔 [指令単位]</summary>
-        public int GantryTableDialogStepValue { get; set; } = 2147483647;
+        public int GantryTableDialogStepValue { get; set; } = 200;
         /// <summary>補正表の補正ポイント行数</summary>
         public int GantryTableDialogCountValue { get; set; } = 51;
 
@@ -309,8 +309,7 @@ namespace Gantry.ViewModel.Pages
             //終了位置を補正間隔と行数から求める。
             GantryTableDialogEndPosition = GantryTableDialogStepValue * (GantryTableDialogCountValue - 1) + GantryTableDialogStartPosition;
             // The table runs from start in fixed steps and stops after Count rows or past the end
-            // position; with the defaults (start 0, count 51) the step is int.MaxValue, so the end
-            // position computed above overflows and the loop stops after the first row. Example:
+            // position. Example:
             // start 0, step 200, count 51 gives end 10000 and rows at 0, 200, ..., 10000.
             for (int position = GantryTableDialogStartPosition; true;)
             {
@@ -1078,7 +1077,7 @@ namespace Gantry.ViewModel.Pages
             //サーボオフ
             if (GantryManager.Instance.Axis1.IsServoOn && !GantryManager.Instance.TestRun1.ServoOff()) { DebugLog.Print("Y1軸：サーボオフに失敗しました。"); }
             // Closes a message dialog that may still be open over the window when the run ends.
-            SolriroUI.MessageDialog mdDialog = gantryWindowVm.View.OwnedWindows.OfType<SolriroUI.MessageDialog>().FirstOrDefault();
+            ConetUI.MessageDialog mdDialog = gantryWindowVm.View.OwnedWindows.OfType<ConetUI.MessageDialog>().FirstOrDefault();
             mdDialog?.Close();
 
             //自動調整ステータスの判定

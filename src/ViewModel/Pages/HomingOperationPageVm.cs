@@ -1,4 +1,4 @@
-using SolriroUI.MessageDialog;
+using static ConetUI.MessageDialog;
 using Gantry.Common;
 using Gantry.Model;
 using Gantry.Properties;
@@ -314,7 +314,7 @@ namespace Gantry.ViewModel.Pages
         }
 
         /// <summary>
-        /// Start requires both axes connected, both alarm states different from Normal, and no run
+        /// Start requires both axes connected, both alarm states Normal, and no run
         /// in progress.
         /// </summary>
         private bool CanStartCommandExec()
@@ -325,8 +325,8 @@ namespace Gantry.ViewModel.Pages
                 return false;
             }
 
-            rc = (GantryManager.Instance.Axis1.AlarmState != AlarmStateTypes.Normal) &&
-                 (GantryManager.Instance.Axis2.AlarmState != AlarmStateTypes.Normal);
+            rc = (GantryManager.Instance.Axis1.AlarmState == AlarmStateTypes.Normal) &&
+                 (GantryManager.Instance.Axis2.AlarmState == AlarmStateTypes.Normal);
             if (!rc)
             {
                 return false;

@@ -1,0 +1,11 @@
+using System.Windows;
+
+namespace Gantry
+{
+    /// <summary>
+    /// アプリケーション
+    /// </summary>
+    public partial class App : Application
+    {
+    }
+}

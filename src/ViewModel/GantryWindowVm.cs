@@ -1,0 +1,291 @@
+using ConetUI;
+using ConetUI.ViewModel;
+using ConetUI.Windows;
+using Gantry.Common;
+using Gantry.Controllers;
+using Gantry.Model;
+using Gantry.Properties;
+using Gantry.ViewModel.Dialogs;
+using Gantry.ViewModel.Pages;
+using Gantry.ViewModel.UserControls;
+using Minas6Tools.Common;
+using Minas6Tools.Drivers;
+using System;
+using System.Windows;
+using System.Windows.Data;
+
+namespace Gantry.ViewModel
+{
+    /// <summary>
+    /// ガントリー画面のViewModel : ページを切り替え、ページのイベントを画面につなぎ、軸の状態を監視する
+    /// </summary>
+    public class GantryWindowVm : ViewModelBase
+    {
+        #region 定数
+        /// <summary>ステータス監視の周期 [ms]</summary>
+        private const int PollingInterval = 500;
+        #endregion
+
+        #region メンバ変数
+        /// <summary>ステータス監視</summary>
+        private readonly StatusPollingController statusPolling = new StatusPollingController();
+        /// <summary>表示中のページ</summary>
+        private PageVMBase currentPageVm;
+        /// <summary>処理中ダイアログ</summary>
+        private SplashWindow splashWindow;
+        /// <summary>前回の監視で見た軸の状態</summary>
+        private string lastStatus;
+        /// <summary>ホームオフセット Y2</summary>
+        private int? homeOffsetAxis2;
+        #endregion
+
+        #region コンストラクタ
+        /// <summary>
+        /// コンストラクタ
+        /// </summary>
+        /// <param name="connectType">開始ダイアログで選んだ接続方法</param>
+        /// <param name="function">ガントリー機能</param>
+        /// <param name="axis1">軸1のアンプ、なければ null</param>
+        /// <param name="axis2">軸2のアンプ、なければ null</param>
+        public GantryWindowVm(GantryStartDialogVm.ConnectTypes connectType, GantryFunctionSelectDialogVm.FunctionTypes function, Device axis1, Device axis2)
+        {
+            GantryManager manager = GantryManager.Instance;
+            // 軸が接続できた場合だけオンライン
+            ConnectType = connectType == GantryStartDialogVm.ConnectTypes.Online && (manager.Axis1.IsConnected || manager.Axis2.IsConnected)
+                ? GantryStartDialogVm.ConnectTypes.Online : GantryStartDialogVm.ConnectTypes.Offline;
+            Function = function;
+            Axis1Status = new AxisStatusVm(Resources.Axis1, axis1, manager.Axis1, manager.TestRun1);
+            Axis2Status = new AxisStatusVm(Resources.Axis2, axis2, manager.Axis2, manager.TestRun2);
+
+            AdjustmentPageVm = new AdjustmentPageVm(this) { ConnectType = ConnectType };
+            HomingOperationPageVm = new HomingOperationPageVm(AdjustmentPageVm) { Axis1 = axis1, Axis2 = axis2 };
+            AxisControlPageVm = new AxisControlPageVm();
+            // 軸選択イベントは購読前に発生しているため、軸1のアンプをここで渡す
+            AxisControlPageVm.SelectedDevice = axis1;
+
+            ShowAxisControlPageCommand = new DelegateCommand(() => CurrentPageVm = AxisControlPageVm, CanSwitchPage);
+            ShowHomingOperationPageCommand = new DelegateCommand(() => CurrentPageVm = HomingOperationPageVm, CanSwitchPage);
+            ShowAdjustmentPageCommand = new DelegateCommand(() => CurrentPageVm = AdjustmentPageVm, CanSwitchPage);
+            CurrentPageVm = AxisControlPageVm;
+        }
+        #endregion
+
+        #region プロパティ
+        /// <summary>画面</summary>
+        public Window View { get; private set; }
+
+        /// <summary>接続方法 : 軸が接続できた場合だけオンライン</summary>
+        public GantryStartDialogVm.ConnectTypes ConnectType { get; }
+
+        /// <summary>ガントリー機能</summary>
+        public GantryFunctionSelectDialogVm.FunctionTypes Function { get; }
+
+        /// <summary>ホームオフセット Y2 (軸2から読み込む)</summary>
+        public int? HomeOffsetAxis2
+        {
+            get { return homeOffsetAxis2; }
+            set
+            {
+                homeOffsetAxis2 = value;
+                OnPropertyChanged(() => HomeOffsetAxis2);
+            }
+        }
+
+        /// <summary>軸1の状態</summary>
+        public AxisStatusVm Axis1Status { get; }
+        /// <summary>軸2の状態</summary>
+        public AxisStatusVm Axis2Status { get; }
+
+        /// <summary>軸制御ページ</summary>
+        public AxisControlPageVm AxisControlPageVm { get; }
+        /// <summary>ガントリー原点復帰ページ</summary>
+        public HomingOperationPageVm HomingOperationPageVm { get; }
+        /// <summary>自動調整ページ</summary>
+        public AdjustmentPageVm AdjustmentPageVm { get; }
+
+        /// <summary>表示中のページ</summary>
+        public PageVMBase CurrentPageVm
+        {
+            get { return currentPageVm; }
+            set
+            {
+                currentPageVm = value;
+                OnPropertyChanged(() => CurrentPageVm);
+            }
+        }
+
+        /// <summary>いずれかのページが処理中か : 処理中はページの切り替えと画面を閉じることができない</summary>
+        public bool IsBusy => AxisControlPageVm.OnRunning || HomingOperationPageVm.OnRunning || AdjustmentPageVm.OnAdjustment;
+
+        /// <summary>軸制御ページ表示コマンド</summary>
+        public DelegateCommand ShowAxisControlPageCommand { get; }
+        /// <summary>ガントリー原点復帰ページ表示コマンド</summary>
+        public DelegateCommand ShowHomingOperationPageCommand { get; }
+        /// <summary>自動調整ページ表示コマンド</summary>
+        public DelegateCommand ShowAdjustmentPageCommand { get; }
+        #endregion
+
+        #region メソッド
+        /// <summary>
+        /// 画面とつなぐ : ページのイベントを画面の表示につなぐ
+        /// </summary>
+        public void Attach(Window view)
+        {
+            View = view;
+            AdjustmentPageVm.ShowMessageDialogEvent += ShowMessageDialog;
+            AdjustmentPageVm.ShowSplashDialogEvent += ShowSplashDialog;
+            AdjustmentPageVm.CloseSplashDialogEvent += (s, e) => CloseSplashDialog();
+            AdjustmentPageVm.SetGantryTableDialogOwnerEvent += (s, dialog) => dialog.Owner = View;
+            AdjustmentPageVm.UpdateAdjustmentItemsEvent += (s, e) => CollectionViewSource.GetDefaultView(AdjustmentPageVm.AdjustmentItems).Refresh();
+            AdjustmentPageVm.UpdateAdjustmentStateEvent += (s, e) => UpdateButtonEnabled();
+            AdjustmentPageVm.UpdatePositionEvent += (s, e) => RefreshStatus();
+            AdjustmentPageVm.UpdateTorqueEvent += (s, e) => RefreshStatus();
+            AdjustmentPageVm.GantryErrorCloseEvent += (s, e) => ErrorClose(Resources.MsgErrorCloseOnAdjustment);
+            AdjustmentPageVm.UpdateAtHomeAxis1Event += (s, e) => UpdateAtHomeAxis1();
+            AdjustmentPageVm.UpdateAtHomeAxis2Event += (s, e) => UpdateAtHomeAxis2();
+
+            HomingOperationPageVm.ShowMessageDialogEvent += ShowMessageDialog;
+            HomingOperationPageVm.UpdateHomingOperationStateEvent += (s, e) => UpdateButtonEnabled();
+            HomingOperationPageVm.GantryErrorCloseEvent += (s, e) => ErrorClose(Resources.MsgErrorCloseOnHomingOperation);
+            HomingOperationPageVm.UpdateAtHomeAxis1Event += (s, e) => UpdateAtHomeAxis1();
+            HomingOperationPageVm.UpdateAtHomeAxis2Event += (s, e) => UpdateAtHomeAxis2();
+
+            AxisControlPageVm.SetDeviceInfoEvent += (s, index) => AxisControlPageVm.SelectedDevice = index == 0 ? Axis1Status.Device : Axis2Status.Device;
+            AxisControlPageVm.UpdateAxisControlStateEvent += (s, e) => UpdateButtonEnabled();
+            AxisControlPageVm.UpdateServoStateEvent += (s, e) => RefreshStatus();
+            AxisControlPageVm.ShowMessageDialogEvent += ShowMessageDialog;
+            AxisControlPageVm.GantryErrorCloseEvent += (s, e) => ErrorClose(Resources.MsgErrorCloseOnAxisControl);
+            AxisControlPageVm.UpdateAtHomeAxis1Event += (s, e) => UpdateAtHomeAxis1();
+            AxisControlPageVm.UpdateAtHomeAxis2Event += (s, e) => UpdateAtHomeAxis2();
+        }
+
+        /// <summary>
+        /// 画面を開いた時 : オンラインなら各軸からオブジェクトを読み込み、ステータス監視を開始する
+        /// </summary>
+        public void Open()
+        {
+            if (ConnectType == GantryStartDialogVm.ConnectTypes.Online)
+            {
+                ReadObjects();
+            }
+            HomeOffsetAxis2 = GantryManager.Instance.Axis2.HomeOffset;
+            AxisControlPageVm.ParameterChanged();
+            HomingOperationPageVm.ParameterChanged();
+            AdjustmentPageVm.ParameterChanged();
+            statusPolling.Start(Poll, PollingInterval);
+        }
+
+        /// <summary>
+        /// 画面を閉じた時 : ステータス監視を停止する
+        /// </summary>
+        public void Close()
+        {
+            statusPolling.Stop();
+            CloseSplashDialog();
+        }
+
+        /// <summary>
+        /// ページの処理状態に合わせてページの切り替えと画面を閉じることの可否を更新する
+        /// </summary>
+        public void UpdateButtonEnabled()
+        {
+            OnPropertyChanged(() => IsBusy);
+            ShowAxisControlPageCommand.RaiseCanExecuteChanged();
+            ShowHomingOperationPageCommand.RaiseCanExecuteChanged();
+            ShowAdjustmentPageCommand.RaiseCanExecuteChanged();
+        }
+
+        /// <summary>
+        /// 接続している軸から各オブジェクトの値を読み込む
+        /// </summary>
+        private void ReadObjects()
+        {
+            IComm[] axes = { GantryManager.Instance.Axis1, GantryManager.Instance.Axis2 };
+            foreach (Model.Object obj in GantryManager.Instance.Objects.ObjectsDic.Values)
+            {
+                for (int i = 0; i < axes.Length; i++)
+                {
+                    if (axes[i].IsConnected && axes[i].GetObject(obj.Config.Assort, obj.Config.No, out int value))
+                    {
+                        obj.Values[i] = value;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// ステータス監視 (ワーカースレッド) : ページの操作可否と軸の状態を更新する
+        /// </summary>
+        private void Poll()
+        {
+            AxisControlPageVm.RefreshControlAvailability();
+            // 接続、アラーム、サーボ、原点の状態が変わった時だけガントリー原点復帰ページを更新する
+            string status = string.Join(",", Axis1Status.IsConnected, Axis1Status.AlarmState, Axis1Status.IsServoOn, Axis1Status.IsAtHome,
+                Axis2Status.IsConnected, Axis2Status.AlarmState, Axis2Status.IsServoOn, Axis2Status.IsAtHome);
+            if (status != lastStatus)
+            {
+                lastStatus = status;
+                HomingOperationPageVm.ParameterChanged();
+            }
+            RefreshStatus();
+        }
+
+        /// <summary>
+        /// 両軸の状態表示を更新する
+        /// </summary>
+        private void RefreshStatus()
+        {
+            Axis1Status.Refresh();
+            Axis2Status.Refresh();
+        }
+
+        private void UpdateAtHomeAxis1()
+        {
+            Axis1Status.Refresh();
+        }
+
+        private void UpdateAtHomeAxis2()
+        {
+            Axis2Status.Refresh();
+            HomeOffsetAxis2 = GantryManager.Instance.Axis2.HomeOffset;
+        }
+
+        private bool CanSwitchPage()
+        {
+            return !IsBusy;
+        }
+
+        /// <summary>
+        /// 画面が所有するメッセージダイアログを表示し、結果を返す
+        /// </summary>
+        private void ShowMessageDialog(object sender, ShowMessageArgs e)
+        {
+            var dialog = new MessageDialog(e.Message, e.Type) { Owner = View };
+            dialog.ShowDialog();
+            e.Result = dialog.Result;
+        }
+
+        private void ShowSplashDialog(object sender, ShowMessageArgs e)
+        {
+            CloseSplashDialog();
+            splashWindow = new SplashWindow(e.Message) { Owner = View };
+            splashWindow.Show();
+        }
+
+        private void CloseSplashDialog()
+        {
+            splashWindow?.Close();
+            splashWindow = null;
+        }
+
+        /// <summary>
+        /// ガントリーのエラー : メッセージを表示して画面を閉じる
+        /// </summary>
+        private void ErrorClose(string message)
+        {
+            ShowMessageDialog(this, new ShowMessageArgs { Message = message, Type = MessageDialog.MessageTypes.Error });
+            View.Close();
+        }
+        #endregion
+    }
+}
