@@ -11,6 +11,10 @@ using Gantry.ViewModel.UserControls;
 using Minas6Tools.Common;
 using Minas6Tools.Drivers;
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Data;
 
@@ -66,6 +70,10 @@ namespace Gantry.ViewModel
             ShowAxisControlPageCommand = new DelegateCommand(() => CurrentPageVm = AxisControlPageVm, CanSwitchPage);
             ShowHomingOperationPageCommand = new DelegateCommand(() => CurrentPageVm = HomingOperationPageVm, CanSwitchPage);
             ShowAdjustmentPageCommand = new DelegateCommand(() => CurrentPageVm = AdjustmentPageVm, CanSwitchPage);
+            OpenCommand = new DelegateCommand(OpenCommandExec, CanSwitchPage);
+            SaveCommand = new DelegateCommand(SaveCommandExec, CanSwitchPage);
+            ReadCommand = new DelegateCommand(async () => await ReadParams(), CanAccessAmp);
+            WriteCommand = new DelegateCommand(WriteCommandExec, CanAccessAmp);
             CurrentPageVm = AxisControlPageVm;
         }
         #endregion
@@ -123,6 +131,18 @@ namespace Gantry.ViewModel
         public DelegateCommand ShowHomingOperationPageCommand { get; }
         /// <summary>自動調整ページ表示コマンド</summary>
         public DelegateCommand ShowAdjustmentPageCommand { get; }
+
+        /// <summary>ガントリパラメータを書き込む軸 : 0 軸1, 1 軸2</summary>
+        public int ParamsAxisIndex { get; set; }
+
+        /// <summary>Gntファイルを開くコマンド</summary>
+        public DelegateCommand OpenCommand { get; }
+        /// <summary>Gntファイルに保存するコマンド</summary>
+        public DelegateCommand SaveCommand { get; }
+        /// <summary>ガントリパラメータ読み込みコマンド</summary>
+        public DelegateCommand ReadCommand { get; }
+        /// <summary>ガントリパラメータ書き込みコマンド</summary>
+        public DelegateCommand WriteCommand { get; }
         #endregion
 
         #region メソッド
@@ -133,7 +153,7 @@ namespace Gantry.ViewModel
         {
             View = view;
             AdjustmentPageVm.ShowMessageDialogEvent += ShowMessageDialog;
-            AdjustmentPageVm.ShowSplashDialogEvent += ShowSplashDialog;
+            AdjustmentPageVm.ShowSplashDialogEvent += (s, e) => ShowSplashDialog(e.Message);
             AdjustmentPageVm.CloseSplashDialogEvent += (s, e) => CloseSplashDialog();
             AdjustmentPageVm.SetGantryTableDialogOwnerEvent += (s, dialog) => dialog.Owner = View;
             AdjustmentPageVm.UpdateAdjustmentItemsEvent += (s, e) => CollectionViewSource.GetDefaultView(AdjustmentPageVm.AdjustmentItems).Refresh();
@@ -160,13 +180,14 @@ namespace Gantry.ViewModel
         }
 
         /// <summary>
-        /// 画面を開いた時 : オンラインなら各軸からオブジェクトを読み込み、ステータス監視を開始する
+        /// 画面を開いた時 : オンラインなら各軸からオブジェクトとガントリパラメータを読み込み、ステータス監視を開始する
         /// </summary>
-        public void Open()
+        public async void Open()
         {
             if (ConnectType == GantryStartDialogVm.ConnectTypes.Online)
             {
                 ReadObjects();
+                await ReadParams();
             }
             HomeOffsetAxis2 = GantryManager.Instance.Axis2.HomeOffset;
             AxisControlPageVm.ParameterChanged();
@@ -193,6 +214,158 @@ namespace Gantry.ViewModel
             ShowAxisControlPageCommand.RaiseCanExecuteChanged();
             ShowHomingOperationPageCommand.RaiseCanExecuteChanged();
             ShowAdjustmentPageCommand.RaiseCanExecuteChanged();
+            OpenCommand.RaiseCanExecuteChanged();
+            SaveCommand.RaiseCanExecuteChanged();
+            ReadCommand.RaiseCanExecuteChanged();
+            WriteCommand.RaiseCanExecuteChanged();
+        }
+
+        /// <summary>
+        /// 自動調整ページの設定と結果、両軸のガントリパラメータから Gntファイルを作る
+        /// </summary>
+        internal GntFile CreateGntFile()
+        {
+            AdjustmentPageVm page = AdjustmentPageVm;
+            return new GntFile
+            {
+                StartPosition = page.GantryTableDialogStartPosition,
+                EndPosition = page.GantryTableDialogEndPosition,
+                InputType = page.GantryTableDialogInputType,
+                StepValue = page.GantryTableDialogStepValue,
+                CountValue = page.GantryTableDialogCountValue,
+                Speed = page.Speed,
+                AccelarationTime = page.AccelarationTime,
+                WarmUpDelta = page.WarmUpDelta,
+                WarmUpSpeed = page.WarmUpSpeed,
+                WarmUpAccelarationTime = page.WarmUpAccelarationTime,
+                WarmUpCount = page.WarmUpCount,
+                WarmUpSkipTorque = page.WarmUpSkipTorque,
+                MaxDelta = page.MaxDelta,
+                MaxDeltaMin = page.MaxDeltaMin,
+                SearchStep = page.SearchStep,
+                IsRepeatedCorrection = page.IsRepeatedCorrection,
+                AdjustmentItems = page.AdjustmentItems.ToList(),
+                ParamsAxis1 = GantryManager.Instance.ParamsAxis1,
+                ParamsAxis2 = GantryManager.Instance.ParamsAxis2,
+            };
+        }
+
+        /// <summary>
+        /// Gntファイルの内容を自動調整ページと両軸のガントリパラメータに戻す
+        /// </summary>
+        internal void LoadGntFile(GntFile gntFile)
+        {
+            AdjustmentPageVm page = AdjustmentPageVm;
+            page.GantryTableDialogStartPosition = gntFile.StartPosition;
+            page.GantryTableDialogEndPosition = gntFile.EndPosition;
+            page.GantryTableDialogInputType = gntFile.InputType;
+            page.GantryTableDialogStepValue = gntFile.StepValue;
+            page.GantryTableDialogCountValue = gntFile.CountValue;
+            page.Speed = gntFile.Speed;
+            page.AccelarationTime = gntFile.AccelarationTime;
+            page.WarmUpDelta = gntFile.WarmUpDelta;
+            page.WarmUpSpeed = gntFile.WarmUpSpeed;
+            page.WarmUpAccelarationTime = gntFile.WarmUpAccelarationTime;
+            page.WarmUpCount = gntFile.WarmUpCount;
+            page.WarmUpSkipTorque = gntFile.WarmUpSkipTorque;
+            page.MaxDelta = gntFile.MaxDelta;
+            page.MaxDeltaMin = gntFile.MaxDeltaMin;
+            page.SearchStep = gntFile.SearchStep;
+            page.IsRepeatedCorrection = gntFile.IsRepeatedCorrection;
+            page.AdjustmentItems = new ObservableCollection<AdjustmentItem>(gntFile.AdjustmentItems);
+            page.SelectedAdjustmentItem = null;
+            GantryManager.Instance.ParamsAxis1 = gntFile.ParamsAxis1 ?? new GantryParameters();
+            GantryManager.Instance.ParamsAxis2 = gntFile.ParamsAxis2 ?? new GantryParameters();
+            page.ParameterChanged();
+            page.StartAdjustmentCommand.RaiseCanExecuteChanged();
+            page.ExportCommand.RaiseCanExecuteChanged();
+        }
+
+        /// <summary>
+        /// Gntファイルを開く
+        /// </summary>
+        private void OpenCommandExec()
+        {
+            var dialog = new Microsoft.Win32.OpenFileDialog { Filter = Resources.DefaultGnt };
+            if (dialog.ShowDialog(View) != true) return;
+            ShowSplashDialog(Resources.MsgLoadFile);
+            GntFile gntFile = GantryManager.Instance.LoadFile(dialog.FileName);
+            CloseSplashDialog();
+            if (gntFile == null)
+            {
+                ShowMessage(Resources.MsgErrorFailedLoadFile);
+                return;
+            }
+            LoadGntFile(gntFile);
+        }
+
+        /// <summary>
+        /// Gntファイルに保存する
+        /// </summary>
+        private void SaveCommandExec()
+        {
+            var dialog = new Microsoft.Win32.SaveFileDialog { Filter = Resources.DefaultGnt, FileName = DateTime.Now.ToString("yyyyMMddHHmmss") };
+            if (dialog.ShowDialog(View) != true) return;
+            ShowSplashDialog(Resources.MsgSaveFile);
+            bool isSuccess = GantryManager.Instance.SaveFile(dialog.FileName, CreateGntFile());
+            CloseSplashDialog();
+            if (!isSuccess)
+            {
+                ShowMessage(Resources.MsgErrorFailedOpenFile);
+            }
+        }
+
+        /// <summary>
+        /// 接続している軸からガントリパラメータを読み込む
+        /// </summary>
+        private async Task ReadParams()
+        {
+            var axes = new List<(GantryParameters.AxisTypes, IComm, string)>
+            {
+                (GantryParameters.AxisTypes.Axs1, GantryManager.Instance.Axis1, Resources.Axis1),
+                (GantryParameters.AxisTypes.Axs2, GantryManager.Instance.Axis2, Resources.Axis2),
+            };
+            ShowSplashDialog(Resources.MsgReadAmp);
+            List<string> failed = await Task.Run(() => axes
+                .Where(x => x.Item2.IsConnected && !GantryManager.Instance.ReadParams(x.Item1))
+                .Select(x => x.Item3).ToList());
+            CloseSplashDialog();
+            foreach (string axisName in failed)
+            {
+                ShowMessage(string.Format(Resources.MsgErrorFailedReadAmp, axisName));
+            }
+        }
+
+        /// <summary>
+        /// 選択した軸にガントリパラメータを書き込む : RAM に書き込み、確認の上 EEPROM に書き込む
+        /// </summary>
+        private async void WriteCommandExec()
+        {
+            var axisType = (GantryParameters.AxisTypes)ParamsAxisIndex;
+            string axisName = axisType == GantryParameters.AxisTypes.Axs1 ? Resources.Axis1 : Resources.Axis2;
+            foreach (var type in new[] { GantryParameters.WriteTypes.RAM, GantryParameters.WriteTypes.EEPROM })
+            {
+                if (type == GantryParameters.WriteTypes.EEPROM && ShowMessage(Resources.MsgCheckWriteEEP, MessageDialog.MessageTypes.Question) != MessageBoxResult.Yes)
+                {
+                    return;
+                }
+                ShowSplashDialog(Resources.MsgWriteAmp);
+                bool isSuccess = await Task.Run(() => GantryManager.Instance.WriteParams(axisType, type));
+                CloseSplashDialog();
+                if (!isSuccess)
+                {
+                    ShowMessage(string.Format(Resources.MsgErrorFailedWriteAmp, axisName));
+                    return;
+                }
+            }
+        }
+
+        /// <summary>
+        /// アンプとのやり取りはオンラインで処理中でない時だけ
+        /// </summary>
+        private bool CanAccessAmp()
+        {
+            return ConnectType == GantryStartDialogVm.ConnectTypes.Online && !IsBusy;
         }
 
         /// <summary>
@@ -260,15 +433,20 @@ namespace Gantry.ViewModel
         /// </summary>
         private void ShowMessageDialog(object sender, ShowMessageArgs e)
         {
-            var dialog = new MessageDialog(e.Message, e.Type) { Owner = View };
-            dialog.ShowDialog();
-            e.Result = dialog.Result;
+            e.Result = ShowMessage(e.Message, e.Type);
         }
 
-        private void ShowSplashDialog(object sender, ShowMessageArgs e)
+        private MessageBoxResult ShowMessage(string message, MessageDialog.MessageTypes type = MessageDialog.MessageTypes.Error)
+        {
+            var dialog = new MessageDialog(message, type) { Owner = View };
+            dialog.ShowDialog();
+            return dialog.Result;
+        }
+
+        private void ShowSplashDialog(string message)
         {
             CloseSplashDialog();
-            splashWindow = new SplashWindow(e.Message) { Owner = View };
+            splashWindow = new SplashWindow(message) { Owner = View };
             splashWindow.Show();
         }
 
@@ -283,7 +461,7 @@ namespace Gantry.ViewModel
         /// </summary>
         private void ErrorClose(string message)
         {
-            ShowMessageDialog(this, new ShowMessageArgs { Message = message, Type = MessageDialog.MessageTypes.Error });
+            ShowMessage(message);
             View.Close();
         }
         #endregion
