@@ -66,6 +66,7 @@ namespace Gantry.ViewModel
             AxisControlPageVm = new AxisControlPageVm();
             // 軸選択イベントは購読前に発生しているため、軸1のアンプをここで渡す
             AxisControlPageVm.SelectedDevice = axis1;
+            LaserInterferometerPageVm = new LaserInterferometerPageVm(this);
 
             ShowAxisControlPageCommand = new DelegateCommand(() => CurrentPageVm = AxisControlPageVm, CanSwitchPage);
             ShowHomingOperationPageCommand = new DelegateCommand(() => CurrentPageVm = HomingOperationPageVm, CanSwitchPage);
@@ -74,7 +75,8 @@ namespace Gantry.ViewModel
             SaveCommand = new DelegateCommand(SaveCommandExec, CanSwitchPage);
             ReadCommand = new DelegateCommand(async () => await ReadParams(), CanAccessAmp);
             WriteCommand = new DelegateCommand(WriteCommandExec, CanAccessAmp);
-            CurrentPageVm = AxisControlPageVm;
+            // 位置補正ではレーザ干渉計ガントリ補正ページだけを表示する
+            CurrentPageVm = function == GantryFunctionSelectDialogVm.FunctionTypes.Position ? (PageVMBase)LaserInterferometerPageVm : AxisControlPageVm;
         }
         #endregion
 
@@ -87,6 +89,9 @@ namespace Gantry.ViewModel
 
         /// <summary>ガントリー機能</summary>
         public GantryFunctionSelectDialogVm.FunctionTypes Function { get; }
+
+        /// <summary>トルクによる自動調整か : 位置補正ではページの切り替えとファイル、パラメータの操作を表示しない</summary>
+        public bool IsTorqueFunction => Function == GantryFunctionSelectDialogVm.FunctionTypes.Torque;
 
         /// <summary>ホームオフセット Y2 (軸2から読み込む)</summary>
         public int? HomeOffsetAxis2
@@ -110,6 +115,8 @@ namespace Gantry.ViewModel
         public HomingOperationPageVm HomingOperationPageVm { get; }
         /// <summary>自動調整ページ</summary>
         public AdjustmentPageVm AdjustmentPageVm { get; }
+        /// <summary>レーザ干渉計ガントリ補正ページ</summary>
+        public LaserInterferometerPageVm LaserInterferometerPageVm { get; }
 
         /// <summary>表示中のページ</summary>
         public PageVMBase CurrentPageVm
@@ -123,7 +130,7 @@ namespace Gantry.ViewModel
         }
 
         /// <summary>いずれかのページが処理中か : 処理中はページの切り替えと画面を閉じることができない</summary>
-        public bool IsBusy => AxisControlPageVm.OnRunning || HomingOperationPageVm.OnRunning || AdjustmentPageVm.OnAdjustment;
+        public bool IsBusy => AxisControlPageVm.OnRunning || HomingOperationPageVm.OnRunning || AdjustmentPageVm.OnAdjustment || LaserInterferometerPageVm.OnRunning;
 
         /// <summary>軸制御ページ表示コマンド</summary>
         public DelegateCommand ShowAxisControlPageCommand { get; }
@@ -177,6 +184,10 @@ namespace Gantry.ViewModel
             AxisControlPageVm.GantryErrorCloseEvent += (s, e) => ErrorClose(Resources.MsgErrorCloseOnAxisControl);
             AxisControlPageVm.UpdateAtHomeAxis1Event += (s, e) => UpdateAtHomeAxis1();
             AxisControlPageVm.UpdateAtHomeAxis2Event += (s, e) => UpdateAtHomeAxis2();
+
+            LaserInterferometerPageVm.ShowMessageDialogEvent += ShowMessageDialog;
+            LaserInterferometerPageVm.ShowSplashDialogEvent += (s, e) => ShowSplashDialog(e.Message);
+            LaserInterferometerPageVm.CloseSplashDialogEvent += (s, e) => CloseSplashDialog();
         }
 
         /// <summary>
@@ -193,6 +204,7 @@ namespace Gantry.ViewModel
             AxisControlPageVm.ParameterChanged();
             HomingOperationPageVm.ParameterChanged();
             AdjustmentPageVm.ParameterChanged();
+            LaserInterferometerPageVm.ParameterChanged();
             statusPolling.Start(Poll, PollingInterval);
         }
 
