@@ -37,7 +37,7 @@ namespace Minas6Tools.Drivers
         /// <summary>
         /// Copies the table, values included.
         /// </summary>
-        public GantryParameters Clone()
+        internal GantryParameters Clone()
         {
             return new GantryParameters { StartPosition = StartPosition, Step = Step, Count = Count, Values = new List<int>(Values) };
         }

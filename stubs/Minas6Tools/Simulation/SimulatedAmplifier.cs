@@ -70,11 +70,11 @@ namespace Minas6Tools.Simulation
         public string Serial { get; }
         public PolarityTypes Polarity { get; set; } = PolarityTypes.Forward;
         /// <summary>Whether an A6Comm holds the amplifier; it takes one connection at a time</summary>
-        public bool IsConnected { get; internal set; }
-        public bool IsServoOn { get; private set; }
-        public bool IsAtHome { get; private set; }
-        public AlarmStateTypes AlarmState { get; private set; } = AlarmStateTypes.Normal;
-        public GantryParameters RamTable { get; private set; } = new GantryParameters();
+        internal bool IsConnected { get; set; }
+        internal bool IsServoOn { get; private set; }
+        internal bool IsAtHome { get; private set; }
+        internal AlarmStateTypes AlarmState { get; private set; } = AlarmStateTypes.Normal;
+        internal GantryParameters RamTable { get; private set; } = new GantryParameters();
         public GantryParameters EepromTable { get; private set; } = new GantryParameters();
 
         /// <summary>Position of the motor on its rail</summary>

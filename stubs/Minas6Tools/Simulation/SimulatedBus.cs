@@ -21,6 +21,10 @@ namespace Minas6Tools.Simulation
         private const double TorquePerUnit = 0.5;
         /// <summary>Torque beyond which both amplifiers trip [%]</summary>
         private const double OverloadTorque = 300.0;
+        /// <summary>Misalignment of the rails at mechanical position 0 [command units]</summary>
+        private const double SkewOffset = 3.0;
+        /// <summary>Misalignment of the rails per command unit of travel</summary>
+        private const double SkewSlope = 0.005;
         #endregion
 
         #region プロパティ
@@ -29,12 +33,6 @@ namespace Minas6Tools.Simulation
 
         /// <summary>The two amplifiers; the first drives the end that the skew is measured from</summary>
         public List<SimulatedAmplifier> Amplifiers { get; }
-
-        /// <summary>Misalignment of the rails at mechanical position 0 [command units]</summary>
-        public double SkewOffset { get; set; } = 3.0;
-
-        /// <summary>Misalignment of the rails per command unit of travel</summary>
-        public double SkewSlope { get; set; } = 0.005;
 
         /// <summary>Connection information of the amplifiers</summary>
         public IEnumerable<Device> Devices => Amplifiers.Select(x => new Device { Model = x.Model, Serial = x.Serial });
@@ -47,7 +45,7 @@ namespace Minas6Tools.Simulation
         /// <summary>
         /// Two amplifiers, the beam square at 500 command units from the mechanical origin.
         /// </summary>
-        public SimulatedBus()
+        private SimulatedBus()
         {
             Amplifiers = new List<SimulatedAmplifier>
             {
