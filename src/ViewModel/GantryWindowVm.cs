@@ -57,7 +57,7 @@ namespace Gantry.ViewModel
             // 軸が接続できた場合だけオンライン
             ConnectType = connectType == GantryStartDialogVm.ConnectTypes.Online && (manager.Axis1.IsConnected || manager.Axis2.IsConnected)
                 ? GantryStartDialogVm.ConnectTypes.Online : GantryStartDialogVm.ConnectTypes.Offline;
-            Function = function;
+            IsTorqueFunction = function == GantryFunctionSelectDialogVm.FunctionTypes.Torque;
             Axis1Status = new AxisStatusVm(Resources.Axis1, axis1, manager.Axis1, manager.TestRun1);
             Axis2Status = new AxisStatusVm(Resources.Axis2, axis2, manager.Axis2, manager.TestRun2);
 
@@ -87,11 +87,8 @@ namespace Gantry.ViewModel
         /// <summary>接続方法 : 軸が接続できた場合だけオンライン</summary>
         public GantryStartDialogVm.ConnectTypes ConnectType { get; }
 
-        /// <summary>ガントリー機能</summary>
-        public GantryFunctionSelectDialogVm.FunctionTypes Function { get; }
-
         /// <summary>トルクによる自動調整か : 位置補正ではページの切り替えとファイル、パラメータの操作を表示しない</summary>
-        public bool IsTorqueFunction => Function == GantryFunctionSelectDialogVm.FunctionTypes.Torque;
+        public bool IsTorqueFunction { get; }
 
         /// <summary>ホームオフセット Y2 (軸2から読み込む)</summary>
         public int? HomeOffsetAxis2

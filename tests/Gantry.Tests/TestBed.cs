@@ -31,8 +31,6 @@ namespace Gantry.Tests
 
         public string Folder { get; } = Path.Combine(Path.GetTempPath(), "gantry-tests-" + Guid.NewGuid().ToString("N"));
 
-        public SimulatedAmplifier Amplifier1 => SimulatedBus.Instance.Amplifiers[0];
-
         public SimulatedAmplifier Amplifier2 => SimulatedBus.Instance.Amplifiers[1];
 
         public string Write(string name, string text)
