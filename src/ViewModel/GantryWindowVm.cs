@@ -188,13 +188,12 @@ namespace Gantry.ViewModel
         }
 
         /// <summary>
-        /// 画面を開いた時 : オンラインなら各軸からオブジェクトとガントリパラメータを読み込み、ステータス監視を開始する
+        /// 画面を開いた時 : オンラインなら各軸からガントリパラメータを読み込み、ステータス監視を開始する
         /// </summary>
         public async void Open()
         {
             if (ConnectType == GantryStartDialogVm.ConnectTypes.Online)
             {
-                ReadObjects();
                 await ReadParams();
             }
             HomeOffsetAxis2 = GantryManager.Instance.Axis2.HomeOffset;
@@ -375,24 +374,6 @@ namespace Gantry.ViewModel
         private bool CanAccessAmp()
         {
             return ConnectType == GantryStartDialogVm.ConnectTypes.Online && !IsBusy;
-        }
-
-        /// <summary>
-        /// 接続している軸から各オブジェクトの値を読み込む
-        /// </summary>
-        private void ReadObjects()
-        {
-            IComm[] axes = { GantryManager.Instance.Axis1, GantryManager.Instance.Axis2 };
-            foreach (Model.Object obj in GantryManager.Instance.Objects.ObjectsDic.Values)
-            {
-                for (int i = 0; i < axes.Length; i++)
-                {
-                    if (axes[i].IsConnected && axes[i].GetObject(obj.Config.Assort, obj.Config.No, out int value))
-                    {
-                        obj.Values[i] = value;
-                    }
-                }
-            }
         }
 
         /// <summary>
