@@ -29,7 +29,22 @@ namespace Gantry.Utilities
     public static class Operation
     {
         /// <summary>
-        /// 設定されたオブジェクトとパラメータを各軸から読み込み、軸間で異なる点を確認する。
+        /// 比較しないオブジェクト (ObjectsDic のキー) : 動作中の値と指令値、ガントリー原点復帰が軸ごとに設定する値
+        /// </summary>
+        private static readonly int[] NotSharedObjectKeys =
+        {
+            0x607700, // TorqueActualValue
+            0x607A00, // TargetPosition
+            0x608100, // ProfileVelocity
+            0x608300, // ProfileAcceleration
+            0x608400, // ProfileDeceleration
+            0x60FF00, // TargetVelocity
+            0x607C00, // HomeOffset
+            0x609800, // HomingMethod
+        };
+
+        /// <summary>
+        /// 両軸で揃えるべきオブジェクトとパラメータを各軸から読み込み、軸間で異なる点を確認する。
         /// 異なる点があれば表示し、続行するかを問う。
         /// </summary>
         /// <param name="axes">比較する軸</param>
@@ -55,12 +70,13 @@ namespace Gantry.Utilities
         }
 
         /// <summary>
-        /// 設定されたオブジェクトとパラメータを各軸から読み込み、軸間で異なるものを「名称: 値 / 値」で返す。
+        /// 両軸で揃えるべきオブジェクトとパラメータを各軸から読み込み、軸間で異なるものを「名称: 値 / 値」で返す。
         /// </summary>
         /// <returns>読み込みに失敗した場合は null</returns>
         internal static List<string> TakeDifferenceInObjectsAndParameters(IComm[] axes)
         {
             var reads = GantryManager.Instance.ObjectsConfigs
+                .Where(x => !NotSharedObjectKeys.Contains(x.Key))
                 .Select(x => (x.Name, Read: new Func<IComm, int?>(axis => axis.GetObject(x.Assort, x.No, out int value) ? value : (int?)null)))
                 .Concat(GantryManager.Instance.ParametersConfigs
                 .Select(x => (x.Name, Read: new Func<IComm, int?>(axis => axis.GetParameter(x.Assort, x.No, out int value) ? value : (int?)null))));
