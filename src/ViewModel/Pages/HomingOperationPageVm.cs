@@ -391,6 +391,7 @@ namespace Gantry.ViewModel.Pages
             }
 
             abortReq = false;
+            adjustmentPage.ClearAbortReq();
             OnRunning = true;
             // Both at-home events are raised with no null check, so subscribers must be attached
             // before Start is used.
@@ -459,8 +460,9 @@ namespace Gantry.ViewModel.Pages
                     isError = true;
                     return;
                 }
-                // OnAdjustment is set on the UI thread for the scan; the finally block always
-                // resets it and clears the adjustment abort flag, including on abort and errors.
+                // OnAdjustment is set on the UI thread for the scan; the finally block resets it and
+                // clears the adjustment abort flag once the scan is reached, including on abort and
+                // errors. A Stop outside the scan is cleared at the next Start.
                 App.Current.Dispatcher.Invoke(() => adjustmentPage.OnAdjustment = true);
                 var adjustmentItem = new AdjustmentItem();
                 try
