@@ -68,9 +68,9 @@ namespace Gantry.ViewModel
             AxisControlPageVm.SelectedDevice = axis1;
             LaserInterferometerPageVm = new LaserInterferometerPageVm(this);
 
-            ShowAxisControlPageCommand = new DelegateCommand(() => CurrentPageVm = AxisControlPageVm, CanSwitchPage);
-            ShowHomingOperationPageCommand = new DelegateCommand(() => CurrentPageVm = HomingOperationPageVm, CanSwitchPage);
-            ShowAdjustmentPageCommand = new DelegateCommand(() => CurrentPageVm = AdjustmentPageVm, CanSwitchPage);
+            ShowAxisControlPageCommand = new DelegateCommand(() => CurrentPageVm = AxisControlPageVm, CanShowPage);
+            ShowHomingOperationPageCommand = new DelegateCommand(() => CurrentPageVm = HomingOperationPageVm, CanShowPage);
+            ShowAdjustmentPageCommand = new DelegateCommand(() => CurrentPageVm = AdjustmentPageVm, CanShowPage);
             OpenCommand = new DelegateCommand(OpenCommandExec, CanSwitchPage);
             SaveCommand = new DelegateCommand(SaveCommandExec, CanSwitchPage);
             ReadCommand = new DelegateCommand(async () => await ReadParams(), CanAccessAmp);
@@ -176,7 +176,11 @@ namespace Gantry.ViewModel
 
             AxisControlPageVm.SetDeviceInfoEvent += (s, index) => AxisControlPageVm.SelectedDevice = index == 0 ? Axis1Status.Device : Axis2Status.Device;
             AxisControlPageVm.UpdateAxisControlStateEvent += (s, e) => UpdateButtonEnabled();
-            AxisControlPageVm.UpdateServoStateEvent += (s, e) => RefreshStatus();
+            AxisControlPageVm.UpdateServoStateEvent += (s, e) =>
+            {
+                RefreshStatus();
+                UpdateButtonEnabled();
+            };
             AxisControlPageVm.ShowMessageDialogEvent += ShowMessageDialog;
             AxisControlPageVm.GantryErrorCloseEvent += (s, e) => ErrorClose(Resources.MsgErrorCloseOnAxisControl);
             AxisControlPageVm.UpdateAtHomeAxis1Event += (s, e) => UpdateAtHomeAxis1();
@@ -416,6 +420,14 @@ namespace Gantry.ViewModel
         private bool CanSwitchPage()
         {
             return !IsBusy;
+        }
+
+        /// <summary>
+        /// 軸制御ページで選んだ軸のサーボがオンの間はページを切り替えない : サーボの監視はその軸のもの
+        /// </summary>
+        private bool CanShowPage()
+        {
+            return CanSwitchPage() && !AxisControlPageVm.IsServoOn;
         }
 
         /// <summary>
