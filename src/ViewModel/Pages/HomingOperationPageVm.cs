@@ -501,6 +501,10 @@ namespace Gantry.ViewModel.Pages
                         isError = true;
                         return;
                     }
+                    if (abortReq)
+                    {
+                        return;
+                    }
                 }
                 finally
                 {
