@@ -56,8 +56,7 @@ namespace Gantry.ViewModel
         public int WarmUpDone { get; set; }
 
         /// <summary>
-        /// Equality compares every stored field except PositionY2, so two items that differ only in
-        /// PositionY2 are equal.
+        /// Equality compares every stored field.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -68,6 +67,11 @@ namespace Gantry.ViewModel
 
             var searchItem = (SearchItem)obj;
             if (PositionY1 != searchItem.PositionY1)
+            {
+                return false;
+            }
+
+            if (PositionY2 != searchItem.PositionY2)
             {
                 return false;
             }
