@@ -681,9 +681,7 @@ namespace Gantry.ViewModel.Pages
             await Task.Run(() => {
                 //ファイルを開く。
                 var separator = CultureInfo.CurrentCulture.TextInfo.ListSeparator;
-                // The file is opened for append, so choosing an existing file adds rows after its
-                // contents.
-                using (StreamWriter sw = new StreamWriter(dialog.FileName, true, Encoding.UTF8))
+                using (StreamWriter sw = new StreamWriter(dialog.FileName, false, Encoding.UTF8))
                 {
                     //ヘッダ部を出力する。
                     sw.WriteLine(string.Join(separator, 
