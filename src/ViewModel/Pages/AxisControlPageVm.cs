@@ -633,6 +633,7 @@ namespace Gantry.ViewModel.Pages
                     // アラーム発生
                     testRun.ServoOff();
                     OnPropertyChanged(() => IsServoOn);
+                    Application.Current.Dispatcher.Invoke(() => { UpdateServoStateEvent?.Invoke(this, null); });
                 }
             });
 
