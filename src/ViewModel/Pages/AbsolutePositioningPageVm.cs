@@ -136,10 +136,10 @@ namespace Gantry.ViewModel.Pages
         {
             // Parameter objects are looked up by fixed dictionary keys; a key missing from
             // ObjectsDic throws here and the page fails to build.
-            Speed = GantryManager.Instance.Objects.ObjectsDic[6324480];
-            Acceleration = GantryManager.Instance.Objects.ObjectsDic[6324992];
-            Deceleration = GantryManager.Instance.Objects.ObjectsDic[6325248];
-            AbsolutePosition = GantryManager.Instance.Objects.ObjectsDic[6322688];
+            Speed = GantryManager.Instance.Objects.ObjectsDic[0x608100];
+            Acceleration = GantryManager.Instance.Objects.ObjectsDic[0x608300];
+            Deceleration = GantryManager.Instance.Objects.ObjectsDic[0x608400];
+            AbsolutePosition = GantryManager.Instance.Objects.ObjectsDic[0x607A00];
 
             StartCommand = new DelegateCommand(StartCommandExec, CanStartCommandExec);
             StopCommand = new DelegateCommand(StopCommandExec, CanStopCommandExec);

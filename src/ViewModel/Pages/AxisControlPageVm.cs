@@ -281,14 +281,14 @@ namespace Gantry.ViewModel.Pages
             absolutePositioningPage = new AbsolutePositioningPageVm(this);
             homingPage = new HomingPageVm(this);
 
-            OverloadLevel = GantryManager.Instance.Objects.ObjectsDic[3478016];
-            OverspeedLevel = GantryManager.Instance.Objects.ObjectsDic[3478272];
-            AllowableMotorOperatingRange = GantryManager.Instance.Objects.ObjectsDic[3478528];
+            OverloadLevel = GantryManager.Instance.Objects.ObjectsDic[0x351200];
+            OverspeedLevel = GantryManager.Instance.Objects.ObjectsDic[0x351300];
+            AllowableMotorOperatingRange = GantryManager.Instance.Objects.ObjectsDic[0x351400];
             // Limits are given in the same tenths scale as the value, e.g. a NumericMax of 100
             // gives 10.0.
             AllowableMotorOperatingRangeMaximum = AllowableMotorOperatingRange.Config.NumericMax / 10.0;
             AllowableMotorOperatingRangeMinimum = AllowableMotorOperatingRange.Config.NumericMin / 10.0;
-            DriveProhibitionInputSetting = GantryManager.Instance.Objects.ObjectsDic[3474432];
+            DriveProhibitionInputSetting = GantryManager.Instance.Objects.ObjectsDic[0x350400];
 
             ShowJogPageCommand = new DelegateCommand(ShowJogPageCommandExec);
             ShowAbsolutePositioningPageCommand = new DelegateCommand(ShowAbsolutePositioningPageCommandExec);

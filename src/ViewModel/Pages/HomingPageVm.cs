@@ -22,21 +22,21 @@ namespace Gantry.ViewModel.Pages
         public HomingPageVm(AxisControlPageVm vm)
         {
             // Home 復帰方法
-            HomingMethods = GantryManager.Instance.Objects.ObjectsDic[6330368];
+            HomingMethods = GantryManager.Instance.Objects.ObjectsDic[0x609800];
             // トルク制限
-            TorqueLimit = GantryManager.Instance.Objects.ObjectsDic[5459968];
+            TorqueLimit = GantryManager.Instance.Objects.ObjectsDic[0x535000];
             // 原点認識待ち時間
-            RecogTime = GantryManager.Instance.Objects.ObjectsDic[5460224];
+            RecogTime = GantryManager.Instance.Objects.ObjectsDic[0x535100];
             // 高速
-            HighSpeed = GantryManager.Instance.Objects.ObjectsDic[6330625];
+            HighSpeed = GantryManager.Instance.Objects.ObjectsDic[0x609901];
             // 低速
-            LowSpeed = GantryManager.Instance.Objects.ObjectsDic[6330626];
+            LowSpeed = GantryManager.Instance.Objects.ObjectsDic[0x609902];
             // 加速
-            Acceleration = GantryManager.Instance.Objects.ObjectsDic[6330880];
+            Acceleration = GantryManager.Instance.Objects.ObjectsDic[0x609A00];
             // 原点オフセット
-            Offset = GantryManager.Instance.Objects.ObjectsDic[6323200];
+            Offset = GantryManager.Instance.Objects.ObjectsDic[0x607C00];
             // 原点復帰速度
-            HomingDetectionVelocity = GantryManager.Instance.Objects.ObjectsDic[5460480];
+            HomingDetectionVelocity = GantryManager.Instance.Objects.ObjectsDic[0x535200];
 
             StartCommand = new DelegateCommand(StartCommandExec, CanStartCommandExec);
             StopCommand  = new DelegateCommand(StopCommandExec, CanStopCommandExec);

@@ -23,11 +23,11 @@ namespace Gantry.ViewModel.Pages
         public JogPageVm()
         {
             // 速さ
-            Speed = GantryManager.Instance.Objects.ObjectsDic[6356736];
+            Speed = GantryManager.Instance.Objects.ObjectsDic[0x60FF00];
             // 加速時間
-            Acceleration = GantryManager.Instance.Objects.ObjectsDic[6324992];
+            Acceleration = GantryManager.Instance.Objects.ObjectsDic[0x608300];
             // 減速時間
-            Deceleration = GantryManager.Instance.Objects.ObjectsDic[6325248];
+            Deceleration = GantryManager.Instance.Objects.ObjectsDic[0x608400];
 
             NegativeCommand = new DelegateCommand(NegativeCommandExec, CanNegativeCommandExec);
             PositiveCommand = new DelegateCommand(PositiveCommandExec, CanPositiveCommandExec);
