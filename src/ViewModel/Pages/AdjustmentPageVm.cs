@@ -353,7 +353,7 @@ namespace Gantry.ViewModel.Pages
         /// <summary>
         /// 発見的探索
         /// </summary>
-        public async Task<(bool isValid, int searchCounter)> MinTorqueScanPhaseGm1(AdjustmentItem adjustmentItem, bool isAdjustment)
+        public async Task<(bool isValid, int minTorqueIndex)> MinTorqueScan(AdjustmentItem adjustmentItem, bool isAdjustment)
         {
             //探索の回数
             //移動量の積算用変数を初期化
@@ -985,7 +985,7 @@ namespace Gantry.ViewModel.Pages
                         $"位置軸2 : {GantryManager.Instance.TestRun2.Position}");
 
                     //現在の行から最小トルクを探索する
-                    (bool valid, int exploredPositionsCount) =  await MinTorqueScanPhaseGm1(AdjustmentItems[i], true);
+                    (bool valid, int minTorqueIndex) =  await MinTorqueScan(AdjustmentItems[i], true);
                     if (!(valid))
                     {
                         //DebugLog
@@ -1020,19 +1020,19 @@ namespace Gantry.ViewModel.Pages
                             // this row is added, so the new search refines the earlier table; with
                             // reverse polarity the stored table is mirrored and negated, hence
                             // index Count - 1 - i.
-                            AdjustmentItems[i].CorrectionValue = searchItems[exploredPositionsCount].PositionY2 - searchItems[exploredPositionsCount].PositionY1 + param.Values[i];
+                            AdjustmentItems[i].CorrectionValue = searchItems[minTorqueIndex].PositionY2 - searchItems[minTorqueIndex].PositionY1 + param.Values[i];
                         }
                         else
                         {
-                            AdjustmentItems[i].CorrectionValue = searchItems[exploredPositionsCount].PositionY2 - searchItems[exploredPositionsCount].PositionY1 + (-param.Values[param.Count - 1 - i]);
+                            AdjustmentItems[i].CorrectionValue = searchItems[minTorqueIndex].PositionY2 - searchItems[minTorqueIndex].PositionY1 + (-param.Values[param.Count - 1 - i]);
                         }
                     }
                     else
                     {
-                        AdjustmentItems[i].CorrectionValue = searchItems[exploredPositionsCount].PositionY2 - searchItems[exploredPositionsCount].PositionY1;
+                        AdjustmentItems[i].CorrectionValue = searchItems[minTorqueIndex].PositionY2 - searchItems[minTorqueIndex].PositionY1;
                     }
 
-                    AdjustmentItems[i].CorrectionIndex = exploredPositionsCount;
+                    AdjustmentItems[i].CorrectionIndex = minTorqueIndex;
                     AdjustmentItems[i].MaxTorque = searchItems.Max(x => Math.Abs(x.Torque));
                     AdjustmentItems[i].MinTorque = searchItems.Min(x => Math.Abs(x.Torque));
                     AdjustmentItems[i].SearchCount = searchItems.Count;

@@ -467,8 +467,8 @@ namespace Gantry.ViewModel.Pages
                 var adjustmentItem = new AdjustmentItem();
                 try
                 {
-                    int min_tq_scanphase_index;
-                    (rc, min_tq_scanphase_index) = await adjustmentPage.MinTorqueScanPhaseGm1(adjustmentItem, false);
+                    int minTorqueIndex;
+                    (rc, minTorqueIndex) = await adjustmentPage.MinTorqueScan(adjustmentItem, false);
                     if (abortReq)
                     {
                         return;
@@ -480,7 +480,7 @@ namespace Gantry.ViewModel.Pages
                         isError = true;
                         return;
                     }
-                    DebugLog.Print($"トルク差最小 Y2軸指令位置：{adjustmentItem.SearchItems[min_tq_scanphase_index].PositionY2}");
+                    DebugLog.Print($"トルク差最小 Y2軸指令位置：{adjustmentItem.SearchItems[minTorqueIndex].PositionY2}");
                     // Axis 2 moves to an absolute position using the adjustment page's speed and
                     // one time value for both acceleration and deceleration.
                     rc = GantryManager.Instance.TestRun2.SetMoveParams((uint)adjustmentPage.Speed, (uint)adjustmentPage.AccelarationTime, (uint)adjustmentPage.AccelarationTime, PositioningOption.Absolute);
@@ -489,7 +489,7 @@ namespace Gantry.ViewModel.Pages
                         isError = true;
                         return;
                     }
-                    rc = GantryManager.Instance.TestRun2.Move(adjustmentItem.SearchItems[min_tq_scanphase_index].PositionY2);
+                    rc = GantryManager.Instance.TestRun2.Move(adjustmentItem.SearchItems[minTorqueIndex].PositionY2);
                     if (!rc)
                     {
                         isError = true;
@@ -560,7 +560,7 @@ namespace Gantry.ViewModel.Pages
 
         /// <summary>
         /// Polls every 100 ms until both axes report move done. Returns false on a read failure or
-        /// when bit 8 is set in either axis's state register. On abort, stop is sent on every pass
+        /// when bit 0x08 is set in either axis's state register. On abort, stop is sent on every pass
         /// until both axes settle.
         /// </summary>
         private bool WaitMoveDone()
@@ -579,22 +579,22 @@ namespace Gantry.ViewModel.Pages
                     break;
                 }
                 bool rc;
-                rc = GantryManager.Instance.Axis1.GetObject(34, 3, out int no_motion_state_reg);
+                rc = GantryManager.Instance.Axis1.GetObject(34, 3, out int noMotionState);
                 if (!rc)
                 {
                     return false;
                 }
-                if ((no_motion_state_reg & 8) == 8)
+                if ((noMotionState & 8) == 8)
                 {
                     // 軸の状態が原点復帰異常
                     return false;
                 }
-                rc = GantryManager.Instance.Axis2.GetObject(34, 3, out no_motion_state_reg);
+                rc = GantryManager.Instance.Axis2.GetObject(34, 3, out noMotionState);
                 if (!rc)
                 {
                     return false;
                 }
-                if ((no_motion_state_reg & 8) == 8)
+                if ((noMotionState & 8) == 8)
                 {
                     // 軸の状態が原点復帰異常
                     return false;
