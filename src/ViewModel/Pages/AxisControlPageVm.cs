@@ -125,11 +125,11 @@ namespace Gantry.ViewModel.Pages
             {
                 if (!value)
                 {
-                    ExcuteServoOffSp();
+                    ExecuteServoOff();
                 }
                 else
                 {
-                    ExcuteServoOnSp();
+                    ExecuteServoOn();
                 }
             }
         }
@@ -320,7 +320,7 @@ namespace Gantry.ViewModel.Pages
         /// async void: exceptions here are not seen by callers. When both axes are connected and
         /// either is out of run mode, the gantry error event is raised and nothing is switched.
         /// </summary>
-        public async void ExcuteServoOnSp()
+        public async void ExecuteServoOn()
         {
             if (GantryManager.Instance.Axis1.IsConnected && GantryManager.Instance.Axis2.IsConnected)
             {
@@ -377,7 +377,7 @@ namespace Gantry.ViewModel.Pages
             homingPage.StartCommand.RaiseCanExecuteChanged();
         }
 
-        public async void ExcuteServoOffSp()
+        public async void ExecuteServoOff()
         {
             await System.Threading.Tasks.Task.Run(() =>
             {
@@ -539,7 +539,7 @@ namespace Gantry.ViewModel.Pages
                     });
                     return;
                 }
-                bool r = false;
+                bool isMoveDone = false;
                 if (testRun.MoveOrigin() == false)
                 {
                     // On a failed start nothing is reported, and OnRunning is still cleared after
@@ -554,7 +554,7 @@ namespace Gantry.ViewModel.Pages
                 {
                     UpdateAtHomeAxis2Event.Invoke(this, null);
                 }
-                r = WaitMoveDone();
+                isMoveDone = WaitMoveDone();
                 if (SelectedAxisIndex == 0)
                 {
                     UpdateAtHomeAxis1Event.Invoke(this, null);
@@ -565,7 +565,7 @@ namespace Gantry.ViewModel.Pages
                 }
                 // A wait failure or an unknown alarm state switches servo power off, so the axis
                 // is not left powered after a fault.
-                if ((r == false) || (device.AlarmState == AlarmStateTypes.UNKNOWN))
+                if ((isMoveDone == false) || (device.AlarmState == AlarmStateTypes.UNKNOWN))
                 {
                     // アラーム発生
                     testRun.ServoOff();
@@ -730,11 +730,11 @@ namespace Gantry.ViewModel.Pages
 				break;
 			}
 
-				if (!device.GetObject(34, 3, out int ret))
+				if (!device.GetObject(34, 3, out int noMotionState))
 				{
 					return false;
 				}
-                if((ret & 0x08)==0x08)
+                if((noMotionState & 0x08)==0x08)
                 {
 					return false;
 				}
