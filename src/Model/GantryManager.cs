@@ -121,14 +121,14 @@ namespace Gantry.Model
 
                 // アンプソフトの読み取り
                 // 接続dialogを start
-                var sdOpen = new GantryStartDialog(device);
+                var startDialog = new GantryStartDialog(device);
 
                 // ShowDialog blocks until the start dialog closes, so its view model is read only
                 // after the user has chosen.
-                sdOpen.ShowDialog();
+                startDialog.ShowDialog();
 
                 // 選択dialogVM
-                var vm = sdOpen.DataContext as GantryStartDialogVm;
+                var vm = startDialog.DataContext as GantryStartDialogVm;
 
                 // ok以外なら一旦戻る
                 if (vm == null || vm.Ok == false)
@@ -156,15 +156,15 @@ namespace Gantry.Model
                     // are still disconnected below.
                     if (vm.GantryFunctionSelectDialogVm.SelectedFunction == GantryFunctionSelectDialogVm.FunctionTypes.Torque)
                     {
-                        var header = new GantryWindow(vm.ConnectType, GantryFunctionSelectDialogVm.FunctionTypes.Torque, vm.Axis1, vm.Axis2);
+                        var gantryWindow = new GantryWindow(vm.ConnectType, GantryFunctionSelectDialogVm.FunctionTypes.Torque, vm.Axis1, vm.Axis2);
                         // ShowDialog blocks, so both axes stay connected until the gantry window
                         // closes.
-                        header.ShowDialog();
+                        gantryWindow.ShowDialog();
                     }
                     else if(vm.GantryFunctionSelectDialogVm.SelectedFunction == GantryFunctionSelectDialogVm.FunctionTypes.Position)
                     {
-                        var header = new GantryWindow(vm.ConnectType, GantryFunctionSelectDialogVm.FunctionTypes.Position, vm.Axis1, vm.Axis2);
-                        header.ShowDialog();
+                        var gantryWindow = new GantryWindow(vm.ConnectType, GantryFunctionSelectDialogVm.FunctionTypes.Position, vm.Axis1, vm.Axis2);
+                        gantryWindow.ShowDialog();
                     }
 
                     // 軸1切断
@@ -188,13 +188,13 @@ namespace Gantry.Model
             else
             {
                 // 接続dialogを start
-                var sdOpen = new GantryStartDialog(null);
+                var startDialog = new GantryStartDialog(null);
                 // Without a model and serial there is no host connection, so nothing is suspended
                 // or resumed on this path.
-                sdOpen.ShowDialog();
+                startDialog.ShowDialog();
 
                 // 選択dialogVM
-                var vm = sdOpen.DataContext as GantryStartDialogVm;
+                var vm = startDialog.DataContext as GantryStartDialogVm;
 
                 // ok以外なら一旦戻る
                 if (vm == null || vm.Ok == false)
@@ -203,8 +203,8 @@ namespace Gantry.Model
                 }
 
                 // メインウィンドウ
-                var header = new GantryWindow(vm.ConnectType, GantryFunctionSelectDialogVm.FunctionTypes.Torque,null, device);
-                header.ShowDialog();
+                var gantryWindow = new GantryWindow(vm.ConnectType, GantryFunctionSelectDialogVm.FunctionTypes.Torque,null, device);
+                gantryWindow.ShowDialog();
             }
 
             // True means only that the start dialog was confirmed; it does not mean the axes
@@ -314,7 +314,7 @@ namespace Gantry.Model
             {
                 bool isOver250 = false;
                 // Each line is read as one field and split on commas here.
-                var shapeLetters = FileHelper.ReadSeparatedFile(path, '\n');
+                var lines = FileHelper.ReadSeparatedFile(path, '\n');
                 
                 // The markers must appear in this order: Header, then FILE VERSION, then Body.
                 // Lines before each marker are skipped.
@@ -323,11 +323,10 @@ namespace Gantry.Model
                                     false }; //^Body
 
                 // ファイル読み込み行
-                for (int i = 0; i < shapeLetters.Count; i++)
+                for (int i = 0; i < lines.Count; i++)
                 {
                     // カンマ区切りリスト
-                    var elements = new List<string>();
-                    elements= new List<string>(shapeLetters[i][0].Split(',')) ;
+                    var elements = new List<string>(lines[i][0].Split(','));
                     // Empty fields are dropped, so "1,,10.5,3" becomes three elements and later
                     // values shift left.
                     elements.RemoveAll(string.IsNullOrEmpty);
