@@ -520,7 +520,7 @@ namespace Gantry.ViewModel.Pages
                 //移動方向に探索間隔分移動する。
                 if (!GantryManager.Instance.TestRun2.Move(SearchStep * direction))
                 {
-                    return (false, 0); ;
+                    return (false, 0);
                 }
 
                 //移動完了を確認する。
@@ -667,10 +667,7 @@ namespace Gantry.ViewModel.Pages
             //保存データ設定系を処理
             Microsoft.Win32.SaveFileDialog dialog = new Microsoft.Win32.SaveFileDialog();
             //初期値のファイル名は年月日時分秒
-            DateTime now = DateTime.Now;
-            string filename = now.ToString("yyyyMMddHHmmss");
-            //ファイル名を登録する
-            dialog.FileName = filename;
+            dialog.FileName = DateTime.Now.ToString("yyyyMMddHHmmss");
             //保存ファイル形式を設定する
             dialog.Filter = Resources.DefaultCsv;
             //ファイル保存系を処理
@@ -776,7 +773,7 @@ namespace Gantry.ViewModel.Pages
             if (GantryManager.Instance.Axis1.GetParameter(0x005, 0x06a, out int ampConfig1))
             {
                 //3.0.19Aよりゲイン補正値有効化パラメータが追加されたため対応を行う
-                if ((ampConfig1 & 48) != 0)
+                if ((ampConfig1 & 0x30) != 0)
                 {
                     if (ShowMessageDialog(Resources.MsgConfirmDisableCorrectionValue, MessageDialog.MessageTypes.Question) == MessageBoxResult.No)
                     {
@@ -794,11 +791,11 @@ namespace Gantry.ViewModel.Pages
             }
 
             //自動位置調整が可能かを確認する。
-            string[] strArray = this.GetAdjustmentPreventingCauses().ToArray();
-            if (strArray.Any())
+            string[] causes = this.GetAdjustmentPreventingCauses().ToArray();
+            if (causes.Any())
             {
                 //自動位置調整が不可能であるため、処理終了
-                ShowMessageDialog(Resources.MsgErrorCantStartAdjustment + "\n" + string.Join("\n", strArray.Select((Func<string, string>)(x => "・" + x))));
+                ShowMessageDialog(Resources.MsgErrorCantStartAdjustment + "\n" + string.Join("\n", causes.Select(x => "・" + x)));
                 return;
             }
 
