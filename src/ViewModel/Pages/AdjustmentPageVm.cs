@@ -920,7 +920,7 @@ namespace Gantry.ViewModel.Pages
                     //以下の条件で絶対位置決め移動を行う。
                     DebugLog.Print($"Y1軸：Move　現在位置：{GantryManager.Instance.TestRun1.Position} [指令単位], トルク：{GantryManager.Instance.Axis1.Torque} [%]");
                     //移動速度の設定
-                    if (!GantryManager.Instance.TestRun1.SetMoveParams((uint)Speed, (uint)AccelarationTime, (uint)AccelarationTime, PositioningOption.AbsolutePosition))
+                    if (!GantryManager.Instance.TestRun1.SetMoveParams((uint)Speed, (uint)AccelarationTime, (uint)AccelarationTime, PositioningOption.Absolute))
                     {
                         DebugLog.Print("Y1軸：パラメータの設定に失敗しました。");
                         isError = true;

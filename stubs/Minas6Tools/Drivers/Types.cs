@@ -21,7 +21,6 @@ namespace Minas6Tools.Drivers
     public enum PositioningOption
     {
         Relative,
-        Absolute,
-        AbsolutePosition = Absolute
+        Absolute
     }
 }
